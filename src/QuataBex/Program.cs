@@ -87,11 +87,11 @@ namespace QuataBex
             // so one bad event does not stop the watcher callbacks.
             try
             {
-                string filterBy = GetDriverNameFromArgs(args);
+                string driverName = GetDriverNameFromArgs(args);
 
-                _logger.Info("Driver name is: " + filterBy);
+                _logger.Info("Driver name is: " + driverName);
 
-                if (IsSupportedDYMOPrinter(filterBy))
+                if (IsSupportedDYMOPrinter(driverName))
                 {
                    _logger.Info("Starting DYMOConnect");
                    // Resolved from this assembly's folder, not the working directory, so
